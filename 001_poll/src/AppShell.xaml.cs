@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using poll.ViewModels;
 using poll.Views;
 using Xamarin.Forms;
 

@@ -16,8 +16,6 @@ using Xamarin.Forms;
 
 using Xamarin.Forms.Platform.Android;
 
-using Android.Gms.Extensions; // TranslateAsync
-
 using Android.Gms.Ads; // MobileAds
 
 using Android.Gms.Ads.Formats; // UnifiedNativeAdView
@@ -39,11 +37,80 @@ using Android.Gms.Tasks;
 
 using Xamarin.Auth;
 
+using Firebase;
 
+using Firebase.DynamicLinks;
+
+using Firebase.Firestore;
+
+using Firebase.Storage;
+
+
+
+[assembly: Dependency(typeof(poll.Droid.Services.INativeAdsLoader_Android))]
+[assembly: Dependency(typeof(poll.Droid.Services.AdMobInterstitial_Android))]
+[assembly: ExportRenderer(typeof(poll.Renderers.AdMobNativeAdViewSmall), typeof(poll.Droid.Renderers.AdMobNativeAdViewSmall_Android))]
+[assembly: ExportRenderer(typeof(poll.Renderers.AdMobNativeAdViewSimple), typeof(poll.Droid.Renderers.AdMobNativeAdViewSimple_Android))]
 
 namespace poll.Droid
 
 {
+    [Activity(Label = "India Polls", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize)]
+    public class MainActivity : FormsAppCompatActivity
+    {
+        // Read by IFireStore_Android for the polls and their pictures.
+        public static FirebaseFirestore database;
+        public static FirebaseStorage storage;
+
+        private static InterstitialAd interstitialAd;
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            Xamarin.Essentials.Platform.Init(this, savedInstanceState);
+            CrossCurrentActivity.Current.Init(this, savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            CachedImageRenderer.Init(true);
+            global::Xamarin.Auth.Presenters.XamarinAndroid.AuthenticationConfiguration.Init(this, savedInstanceState);
+
+            FirebaseApp.InitializeApp(this);
+            database = FirebaseFirestore.Instance;
+            storage = FirebaseStorage.Instance;
+            MobileAds.Initialize(this);
+
+            LoadApplication(new App());
+
+            // A shared poll link that launched the app opens that poll; its id is in the link's
+            // id parameter.
+            FirebaseDynamicLinks.Instance.GetDynamicLink(Intent).AddOnCompleteListener(new OnCompleteHandlerListener(task =>
+            {
+                if (task.IsSuccessful && task.Result != null)
+                {
+                    App.gDisplayPollItemCommand.ExecuteAsync(task.Result.JavaCast<PendingDynamicLinkData>().Link.GetQueryParameter("id"));
+                }
+            }));
+        }
+
+        /// <summary>
+        /// Loads an interstitial for App.gInterId, to be shown by showInterstitialAd.
+        /// </summary>
+        public static void preloadInterstitialAd()
+        {
+            interstitialAd = new InterstitialAd(CrossCurrentActivity.Current.Activity);
+            interstitialAd.AdUnitId = App.gInterId;
+            interstitialAd.LoadAd(new AdRequest.Builder().Build());
+        }
+
+        public static void showInterstitialAd()
+        {
+            if (interstitialAd != null && interstitialAd.IsLoaded)
+            {
+                interstitialAd.Show();
+            }
+        }
+    }
+
     public delegate void OnCompleteHandler (Task task);
 
     /// <summary>

@@ -1,8 +1,6 @@
 using poll.Models;
-using poll.Redirectors;
 using poll.Renderers;
 using poll.Services;
-using poll.ViewModels;
 using Syncfusion.XForms.Buttons;
 using System;
 using System.Windows.Input;

@@ -4,7 +4,6 @@ using MvvmHelpers.Commands;
 using poll.DataTemplates;
 using poll.Models;
 using poll.Services;
-using poll.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

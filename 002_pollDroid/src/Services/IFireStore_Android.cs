@@ -14,8 +14,9 @@ using System.Globalization;
 using Firebase.Storage;
 using Task = System.Threading.Tasks.Task;
 using GMSTask = Android.Gms.Tasks.Task;
-using Org.Json;
 using Firebase.DynamicLinks;
+
+[assembly: Xamarin.Forms.Dependency(typeof(poll.Droid.Services.IFireStore_Android))]
 
 namespace poll.Droid.Services
 {
@@ -487,9 +488,4 @@ namespace poll.Droid.Services
             return dateTimeOffset.UtcDateTime;
         }
     }
-}
-
-namespace poll.Droid
-{
-    internal delegate void OnCompleteHandler(GMSTask task);
 }

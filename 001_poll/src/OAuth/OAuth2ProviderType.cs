@@ -1,0 +1,8 @@
+namespace poll.OAuth
+{
+    public enum OAuth2ProviderType
+    {
+        FACEBOOK,
+        GOOGLE
+    }
+}
