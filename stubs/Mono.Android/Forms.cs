@@ -122,7 +122,7 @@ namespace Xamarin.Forms
 
             public IIsolatedStorageFile GetUserStoreForApplication()
             {
-                throw new NotSupportedException();
+                return new AppStorage();
             }
 
             public void OpenUriAction(Uri uri)
@@ -149,6 +149,44 @@ namespace Xamarin.Forms
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
             {
                 return new SizeRequest(new Size(0, 0));
+            }
+        }
+
+        // The app's own files, in a folder of the machine's temporary files.
+        sealed class AppStorage : IIsolatedStorageFile
+        {
+            static readonly string Root = Path.Combine(Path.GetTempPath(), "poll-app-files");
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Path.Combine(Root, path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Path.Combine(Root, path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Path.Combine(Root, path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(Root, path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                Directory.CreateDirectory(Root);
+                return Task.FromResult<Stream>(new FileStream(Path.Combine(Root, path), mode, access, share));
             }
         }
 

@@ -65,7 +65,7 @@ namespace Syncfusion.ListView.XForms
         public LoadMoreOption LoadMoreOption { get; set; }
         public AutoFitMode AutoFitMode { get; set; }
         public ListViewCachingStrategy ListViewCachingStrategy { get; set; }
-        public new bool IsBusy { get; set; }
+        public bool IsBusy { get; set; }
 
         public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
 

@@ -56,6 +56,13 @@ namespace poll.Tests
             return Device.InvokeOnMainThreadAsync(func);
         }
 
+        public static Task<T> OnMain<T>(Func<Task<T>> func)
+        {
+            return Device.InvokeOnMainThreadAsync(func);
+        }
+
+        public static Page CurrentPage => Device.InvokeOnMainThreadAsync(() => Shell.Current.CurrentPage).Result;
+
         public static async Task Until(Func<bool> condition, int timeoutMilliseconds = 10000)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
@@ -64,6 +71,46 @@ namespace poll.Tests
                 Assert.True(DateTime.UtcNow < end, "timed out waiting for the app");
                 await Task.Delay(20);
             }
+        }
+
+        // Stores polls as NewPollPage does, oldest first; returns them newest first, as lists show them.
+        public static async Task<Models.ModelPollQuestion[]> CreatePolls(int count, string visibility = "Public", string email = "author@mail.example")
+        {
+            string prefix = Guid.NewGuid().ToString("N").Substring(0, 6);
+            var polls = Enumerable.Range(1, count).Select(i => new Models.ModelPollQuestion
+            {
+                Question = prefix + " question " + i,
+                Name = "Author " + i,
+                Email = email,
+                Visibility = visibility,
+                IsCustomImage = i % 2 == 0,
+                Answer1 = "Yes",
+                Answer2 = "No",
+                Answer3 = "Maybe"
+            }).ToArray();
+            foreach (var poll in polls)
+            {
+                await OnMain(() => DependencyService.Get<Services.IFireStore>().CreateNewPoll(poll));
+            }
+            return polls.Reverse().ToArray();
+        }
+
+        public static T Find<T>(Element root) where T : Element
+        {
+            return Device.InvokeOnMainThreadAsync(() => Descendants(root).OfType<T>().FirstOrDefault()).Result;
+        }
+
+        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+        {
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+        }
+
+        // The person pulls the page's list down to refresh it.
+        public static async Task Pull(Page page)
+        {
+            RefreshView refresh = Find<RefreshView>(page);
+            await OnMain(() => refresh.IsRefreshing = true);
+            await Until(() => !refresh.IsRefreshing);
         }
 
         // How many things the phone has shown so far, to read what it shows next.
