@@ -124,7 +124,7 @@ namespace poll.Tests
             return (PunchThePollPage)Phone.CurrentPage;
         }
 
-        static Renderers.CustomRadioButton Answer(PunchThePollPage page, string answer)
+        internal static Renderers.CustomRadioButton Answer(PunchThePollPage page, string answer)
         {
             return page.FindByName<StackLayout>("QuestionLayout").Children.OfType<SfRadioGroup>().Single()
                 .Children.OfType<Renderers.CustomRadioButton>().Single(b => b.Tag == answer);
