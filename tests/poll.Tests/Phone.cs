@@ -42,7 +42,7 @@ namespace poll.Tests
         {
             Launcher.Launch(link);
             Views.PublicPollsListPage home = null;
-            await Until(() => (home = Shell.Current?.CurrentPage as Views.PublicPollsListPage) != null && !home.IsBusy);
+            await Until(() => (home = ((IShellContentController)Shell.Current?.CurrentItem.Items[0].CurrentItem)?.Page as Views.PublicPollsListPage) != null && !home.IsBusy);
             return home;
         }
 
