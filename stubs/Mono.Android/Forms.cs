@@ -295,7 +295,8 @@ namespace Xamarin.Forms.Platform.Android
             AttachAll(context, application);
             if (application.MainPage is Shell shell)
             {
-                shell.Navigated += (sender, e) => RealiseCurrentContent(context, shell);
+                // A Shell creates the page of the content it switches to only when the platform asks.
+                shell.PropertyChanged += (sender, e) => Looper.MainLooper.Post(() => RealiseCurrentContent(context, shell));
                 RealiseCurrentContent(context, shell);
             }
             application.SendStart();

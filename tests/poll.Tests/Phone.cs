@@ -100,6 +100,11 @@ namespace poll.Tests
             return Device.InvokeOnMainThreadAsync(() => Descendants(root).OfType<T>().FirstOrDefault()).Result;
         }
 
+        public static T Find<T>(Element root, Func<T, bool> match) where T : Element
+        {
+            return Descendants(root).OfType<T>().First(match);
+        }
+
         static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
         {
             return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
