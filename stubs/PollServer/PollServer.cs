@@ -12,6 +12,7 @@ using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 public static class PollServer
 {
@@ -27,6 +28,7 @@ public static class PollServer
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
         builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5080");
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
         WebApplication app = builder.Build();
         string adsFile = app.Configuration["AdsFile"] ?? Path.Combine(AppContext.BaseDirectory, "ads.json");
 

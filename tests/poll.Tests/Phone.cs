@@ -61,7 +61,7 @@ namespace poll.Tests
             return Device.InvokeOnMainThreadAsync(func);
         }
 
-        public static Page CurrentPage => Device.InvokeOnMainThreadAsync(() => Shell.Current.CurrentPage).Result;
+        public static Page CurrentPage => OnMain(() => Shell.Current.CurrentPage).Result;
 
         public static async Task Until(Func<bool> condition, int timeoutMilliseconds = 10000)
         {
