@@ -297,6 +297,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 // A Shell creates the page of the content it switches to only when the platform asks.
                 shell.PropertyChanged += (sender, e) => Looper.MainLooper.Post(() => RealiseCurrentContent(context, shell));
+                shell.Navigated += (sender, e) => Console.WriteLine("Screen: " + shell.CurrentPage?.Title);
                 RealiseCurrentContent(context, shell);
             }
             application.SendStart();

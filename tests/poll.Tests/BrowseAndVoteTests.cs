@@ -35,6 +35,13 @@ namespace poll.Tests
             SfListView list = home.FindByName<SfListView>("pollslistview");
             Assert.Equal(11, await Phone.OnMain(() => ((StackLayout)list.Content).Children.Count));
 
+            // Seeing a poll's results in between does not move the list's place.
+            await Phone.OnMain(() => DependencyService.Get<Services.IFireStore>().PunchThePoll(rows[0].QuestionID, "Yes"));
+            await SecureStorage.SetAsync(rows[0].QuestionID, "Yes-" + DateTime.Today.ToString("D"));
+            await Phone.OnMain(() => list.SelectedItem = rows[0]);
+            await Phone.Until(() => Shell.Current.CurrentPage is PollResultsPage results && results.bYourVote != null);
+            await Phone.OnMain(() => Shell.Current.Navigation.PopAsync());
+
             await Phone.OnMain(() => ((AsyncCommand)home.LoadMoreCommand).ExecuteAsync());
             rows = await Phone.OnMain(() => home.PollQuestionsList.ToList());
             Assert.Equal(polls.Skip(10).Select(p => p.Question), rows.Skip(11).Take(2).Select(r => r.Question));

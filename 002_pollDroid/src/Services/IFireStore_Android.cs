@@ -332,7 +332,6 @@ namespace poll.Droid.Services
                     {
                         return modelPollAnswers;
                     }
-                    lastDocumentSnapshot = snapshot.Documents[snapshot.Documents.Count - 1];
 
                     foreach (var document in snapshot?.Documents)
                     {
