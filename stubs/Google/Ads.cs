@@ -20,10 +20,6 @@ namespace Android.Gms.Ads
 
     public class AdListener : Java.Lang.Object
     {
-        public virtual void OnAdLoaded()
-        {
-        }
-
         public virtual void OnAdImpression()
         {
         }
@@ -49,13 +45,11 @@ namespace Android.Gms.Ads
     {
         static int _Served;
         readonly string _AdUnitId;
-        readonly AdListener _AdListener;
         readonly UnifiedNativeAd.IOnUnifiedNativeAdLoadedListener _NativeAdListener;
 
-        AdLoader(string adUnitId, AdListener adListener, UnifiedNativeAd.IOnUnifiedNativeAdLoadedListener nativeAdListener)
+        AdLoader(string adUnitId, UnifiedNativeAd.IOnUnifiedNativeAdLoadedListener nativeAdListener)
         {
             _AdUnitId = adUnitId;
-            _AdListener = adListener;
             _NativeAdListener = nativeAdListener;
         }
 
@@ -70,14 +64,12 @@ namespace Android.Gms.Ads
                 var ad = new UnifiedNativeAd("Ad " + served + " for " + _AdUnitId, "An ad served for ad unit " + _AdUnitId, "Open", "Advertiser " + served);
                 IsLoading = false;
                 _NativeAdListener?.OnUnifiedNativeAdLoaded(ad);
-                _AdListener?.OnAdLoaded();
             });
         }
 
         public class Builder : Java.Lang.Object
         {
             readonly string _AdUnitId;
-            AdListener _AdListener;
             UnifiedNativeAd.IOnUnifiedNativeAdLoadedListener _NativeAdListener;
 
             public Builder(Context context, string adUnitId)
@@ -85,9 +77,9 @@ namespace Android.Gms.Ads
                 _AdUnitId = adUnitId;
             }
 
+            // Nothing is shown on a screen here, so no impression is ever reported to the listener.
             public Builder WithAdListener(AdListener listener)
             {
-                _AdListener = listener;
                 return this;
             }
 
@@ -99,7 +91,7 @@ namespace Android.Gms.Ads
 
             public AdLoader Build()
             {
-                return new AdLoader(_AdUnitId, _AdListener, _NativeAdListener);
+                return new AdLoader(_AdUnitId, _NativeAdListener);
             }
         }
     }

@@ -30,7 +30,6 @@ namespace Android.Gms.Tasks
             return new Task(null, exception);
         }
 
-        public bool IsComplete => true;
         public bool IsSuccessful => Exception == null;
         public Exception Exception { get; }
         public Java.Lang.Object Result => IsSuccessful ? _Result : throw new InvalidOperationException("The task failed", Exception);

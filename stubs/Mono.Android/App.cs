@@ -68,7 +68,6 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         public Intent(string action)
         {
@@ -98,8 +97,6 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
         public LaunchMode LaunchMode { get; set; }
@@ -124,7 +121,6 @@ namespace Android.App
     {
         public Intent Intent { get; set; }
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -162,7 +158,6 @@ namespace Android.App
                 OnPause();
                 OnStop();
                 OnDestroy();
-                IsDestroyed = true;
             });
         }
 

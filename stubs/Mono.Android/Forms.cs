@@ -31,12 +31,10 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static Context Context { get; private set; }
-        public static bool IsInitialized { get; private set; }
+        static bool IsInitialized;
 
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             if (IsInitialized)
             {
                 return;

@@ -69,13 +69,7 @@ namespace Java.Lang
         public static implicit operator Object(string value) => FromNet(value);
         public static implicit operator Object(bool value) => FromNet(value);
         public static implicit operator Object(int value) => FromNet(value);
-        public static implicit operator Object(long value) => FromNet(value);
-        public static implicit operator Object(double value) => FromNet(value);
         public static explicit operator bool(Object value) => Convert.ToBoolean(value._Value);
-        public static explicit operator int(Object value) => Convert.ToInt32(value._Value);
-        public static explicit operator long(Object value) => Convert.ToInt64(value._Value);
-        public static explicit operator double(Object value) => Convert.ToDouble(value._Value);
-        public static explicit operator string(Object value) => value?.ToString();
     }
 }
 

@@ -23,8 +23,6 @@ namespace Android.OS
             _Thread.Start();
         }
 
-        public Thread Thread => _Thread;
-
         public bool IsCurrentThread => Thread.CurrentThread == _Thread;
 
         public void Post(Action action)

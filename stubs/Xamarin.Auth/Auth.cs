@@ -68,8 +68,6 @@ namespace Xamarin.Auth
 
     public abstract class WebAuthenticator : Authenticator
     {
-        public bool IsUsingNativeUI { get; protected set; }
-
         public abstract Task<Uri> GetInitialUrlAsync();
 
         public abstract void OnPageLoading(Uri url);
@@ -100,7 +98,6 @@ namespace Xamarin.Auth
             _AuthorizeUrl = authorizeUrl;
             _RedirectUrl = redirectUrl;
             _AccessTokenUrl = accessTokenUrl;
-            IsUsingNativeUI = isUsingNativeUI;
         }
 
         public override Task<Uri> GetInitialUrlAsync()

@@ -108,8 +108,6 @@ namespace Xamarin.Essentials
 
     public class EmailMessage
     {
-        public string Subject { get; set; }
-        public string Body { get; set; }
         public List<string> To { get; set; } = new List<string>();
     }
 
@@ -137,17 +135,12 @@ namespace Xamarin.Essentials
         }
     }
 
-    public class MediaPickerOptions
-    {
-        public string Title { get; set; }
-    }
-
     public static class MediaPicker
     {
         // The photo file the person picks next; null when they cancel the picker.
         public static string PickedPhoto;
 
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null)
+        public static Task<FileResult> PickPhotoAsync()
         {
             return Task.FromResult(PickedPhoto == null ? null : new FileResult(PickedPhoto));
         }
