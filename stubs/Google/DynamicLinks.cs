@@ -57,9 +57,7 @@ namespace Firebase.DynamicLinks
                 return Task.FromException(new ArgumentException("A long link is required"));
             }
             var link = new System.Uri(longLink);
-            const string letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
-            var random = new Random();
-            string shortLink = link.GetLeftPart(UriPartial.Authority) + "/" + new string(Enumerable.Range(0, 17).Select(_ => letters[random.Next(letters.Length)]).ToArray());
+            string shortLink = link.GetLeftPart(UriPartial.Authority) + "/" + Firebase.Firestore.CollectionReference.RandomId(17);
             _ShortLinks[shortLink] = longLink;
             return Task.FromResult(new ShortDynamicLink(Android.Net.Uri.Parse(shortLink)));
         }

@@ -205,9 +205,14 @@ namespace Firebase.Firestore
         // A new document with an id made here, as Firestore's clients make them.
         public DocumentReference Document()
         {
+            return Document(RandomId(20));
+        }
+
+        internal static string RandomId(int length)
+        {
             const string letters = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             var random = new Random();
-            return Document(new string(Enumerable.Range(0, 20).Select(_ => letters[random.Next(letters.Length)]).ToArray()));
+            return new string(Enumerable.Range(0, length).Select(_ => letters[random.Next(letters.Length)]).ToArray());
         }
 
         public DocumentReference Document(string documentPath)
