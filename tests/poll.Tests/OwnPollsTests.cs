@@ -59,7 +59,10 @@ namespace poll.Tests
             MediaPicker.PickedPhoto = photo;
             await Phone.OnMain(() => ((AsyncCommand)page.PhotoCommand).ExecuteAsync());
             MediaPicker.PickedPhoto = null;
+            // Opening the picker again and cancelling keeps the photo already picked.
+            await Phone.OnMain(() => ((AsyncCommand)page.PhotoCommand).ExecuteAsync());
             Assert.True(page.PollItem.IsCustomImage);
+            Assert.NotNull(page.PollItem.ImageBytes);
             await Phone.OnMain(() => Phone.Find<SfRadioButton>(page, b => b.Text == "Public").IsChecked = true);
             Assert.True(page.IsPublic);
             Assert.False(page.IsPrivate);

@@ -148,12 +148,11 @@ namespace poll.Views
         private async System.Threading.Tasks.Task GoToPhoto()
         {
             IsBusy = true;
-            // The old bytes are cleared first, so a cancelled pick leaves ImageBytes null even
-            // though the preview keeps the earlier photo.
-            PollItem.ImageBytes = null;
-            PollItem.ImageBytes = await App.photoFunctions.PickPhoto();
-            if (PollItem.ImageBytes != null)
+            // A cancelled pick returns null and keeps the earlier photo, as the preview does.
+            var imageBytes = await App.photoFunctions.PickPhoto();
+            if (imageBytes != null)
             {
+                PollItem.ImageBytes = imageBytes;
                 // The factory opens a fresh MemoryStream on each call, so the image can be read
                 // again without reusing a consumed stream.
                 imageview.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(PollItem.ImageBytes));
