@@ -24,7 +24,7 @@ namespace poll.Tests
                 await Phone.Launch();
                 Assert.Equal("ca-app-pub-0000000000000000/1000000001", App.gMainNative);
                 Assert.Equal("ca-app-pub-0000000000000000/1000000002", App.gInterId);
-                Assert.Contains("Alert: Info! | New version of this app available. Would you like to update now? | Yes", Phone.ShownSince(mark));
+                Assert.Single(Phone.ShownSince(mark), s => s == "Alert: Info! | New version of this app available. Would you like to update now? | Yes");
                 Assert.Contains("Browser: https://play.google.com/store/apps/details?id=com.example.poll", Xamarin.Essentials.Platform.Shown);
 
                 File.WriteAllText(Phone.AdsFile, ads.Replace("\"X\"", "\"N\""));

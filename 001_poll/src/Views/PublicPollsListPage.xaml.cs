@@ -188,8 +188,8 @@ namespace poll.Views
             menugrid.TranslationX = -((App.gWindowWidth * 0.75));
             // Shows the busy spinner until InitialLoad finishes.
             IsBusy = true;
+            // InitialLoad reads the ad settings before the polls.
             InitialLoadCommand.Execute(null);
-            GetAdsCommand.Execute(null);
         }
         public async Task DisplayPollItem(string _documentID)
         {
