@@ -141,9 +141,10 @@ namespace poll.Views
                 var presenter = new OAuthLoginPresenter();
                 presenter.Login(oAuth2Authenticator);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                IsBusy = false;
+                Application.Current.MainPage.DisplayAlert("Authentication Error", ex.Message, "OK");
             }
 
         }

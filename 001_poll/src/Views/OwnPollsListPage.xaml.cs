@@ -285,6 +285,10 @@ namespace poll.Views
                 PollQuestionsList = new ObservableRangeCollection<ModelPollQuestion>();
                 PollQuestionsList.AddRange(_items);
             }
+            else
+            {
+                IsDefaultTextVisible = true;
+            }
             IsRefreshing = false;
         }
         async Task LoadMore()
