@@ -44,6 +44,11 @@ namespace Android.Graphics
             return new Bitmap(src.Image.Resize(new SKImageInfo(dstWidth, dstHeight), sampling));
         }
 
+        public void Recycle()
+        {
+            Image.Dispose();
+        }
+
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             using (SKData data = Image.Encode(format.Format, quality))

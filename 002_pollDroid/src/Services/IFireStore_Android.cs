@@ -473,6 +473,8 @@ namespace poll.Droid.Services
             {
                 // The JPEG is written at quality 100.
                 resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, ms);
+                originalImage.Recycle();
+                resizedImage.Recycle();
                 return ms.ToArray();
             }
         }
