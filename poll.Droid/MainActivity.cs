@@ -450,7 +450,7 @@ namespace poll.Droid.Services {
 	public class INativeAdsLoader_Android : poll.Services.INativeAdsLoader {
 
 		public string adUnitID;
-		public AdLoader.Builder adLoader;
+		public AdLoader.Builder adLoaderBuilder;
 		private AdLoader loadingAdLoader;
 		private CustomAdListener customAdListener;
 
@@ -466,7 +466,7 @@ namespace poll.Droid.Services {
 			// Loading does nothing until Initialize has set an ad unit ID.
 			if (adUnitID == null) return;
 			// ad unit が既に loading 中であれば loading を抑止する
-			if (adLoader != null) {
+			if (adLoaderBuilder != null) {
 				AdLoader rawAdLoader = loadingAdLoader;
 				if (rawAdLoader != null && rawAdLoader.IsLoading) {
 					return;
@@ -480,7 +480,7 @@ namespace poll.Droid.Services {
 
 			// The loader is built on whatever activity is current now, so this must run while an
 			// activity is in front.
-			adLoader = new AdLoader.Builder(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, adUnitID).WithAdListener(customAdListener);
+			adLoaderBuilder = new AdLoader.Builder(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, adUnitID).WithAdListener(customAdListener);
 
 			UnifiedNativeAdLoadedListener unifiedNativeAdLoadedListener = new UnifiedNativeAdLoadedListener();
 			((Action)(() => {
@@ -492,12 +492,12 @@ namespace poll.Droid.Services {
 				};
 			}))();
 
-			adLoader.ForUnifiedNativeAd(unifiedNativeAdLoadedListener);
+			adLoaderBuilder.ForUnifiedNativeAd(unifiedNativeAdLoadedListener);
 
 			AdRequest.Builder adRequestBuilder = new AdRequest.Builder();
 
 			AdRequest adRequest = adRequestBuilder.AddTestDevice("ADD3C9188072527C85BCF12E23E7FBA9").Build();
-			loadingAdLoader = adLoader.Build();
+			loadingAdLoader = adLoaderBuilder.Build();
 			// The builder is rebuilt and kept in loadingAdLoader so the next call can see whether
 			// this load is still running.
 			loadingAdLoader.LoadAd(adRequest);

@@ -149,14 +149,14 @@ namespace poll.Droid.Services
         {
             // The document id is filtered together with the flags, so a deleted or inactive poll
             // returns null exactly like a missing one.
-            Query LikedLeadsRef = MainActivity.database.Collection("Polls")
+            Query PollQuery = MainActivity.database.Collection("Polls")
                 .WhereEqualTo(FieldPath.DocumentId(), QuestionId)
                 .WhereEqualTo("IsDeleted", false)
                 .WhereEqualTo("Status", "A")
                 .Limit(1);
 
             TaskCompletionSource<QuerySnapshot> tcs = new TaskCompletionSource<QuerySnapshot>();
-            LikedLeadsRef.Get().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+            PollQuery.Get().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
             {
                 if (task.IsSuccessful)
                 {

@@ -186,9 +186,9 @@ namespace poll.Views
                         if (response != null)
                         {
                             string userJson = await response.GetResponseTextAsync();
-                            var fbToken = JsonConvert.DeserializeObject<GoogleToken>(userJson);
-                            email = fbToken.Email;
-                            name = fbToken.Name;
+                            var googleToken = JsonConvert.DeserializeObject<GoogleToken>(userJson);
+                            email = googleToken.Email;
+                            name = googleToken.Name;
                         }
                         break;
                 }

@@ -121,10 +121,10 @@ namespace poll.Views
             IsBusy = true;
             try
             {
-                var _praserequest = new ModelTranslate();
-                _praserequest.Text = new string[] { PollQuestionData.Question, PollQuestionData.Answer1, PollQuestionData.Answer2, PollQuestionData.Answer3, PollQuestionData.Answer4, PollQuestionData.Answer5 };
-                _praserequest.Target = "en";
-                string _data = Newtonsoft.Json.JsonConvert.SerializeObject(_praserequest);
+                var _translateRequest = new ModelTranslate();
+                _translateRequest.Text = new string[] { PollQuestionData.Question, PollQuestionData.Answer1, PollQuestionData.Answer2, PollQuestionData.Answer3, PollQuestionData.Answer4, PollQuestionData.Answer5 };
+                _translateRequest.Target = "en";
+                string _data = Newtonsoft.Json.JsonConvert.SerializeObject(_translateRequest);
 
                 var _resp = await App.serverConnection.GoogleTranslateAPI("https://translation.googleapis.com/language/translate/v2?key=YOUR_GOOGLE_TRANSLATE_API_KEY", _data);
 
@@ -196,11 +196,11 @@ namespace poll.Views
             await Task.Delay(1);
             IsBusy = true;
 
-            string _firendlyUrl = await DependencyService.Get<IFireStore>().ShareTheItem(PollQuestionData.QuestionID);
+            string _friendlyUrl = await DependencyService.Get<IFireStore>().ShareTheItem(PollQuestionData.QuestionID);
 
             var request = new ShareTextRequest
             {
-                Uri = _firendlyUrl,
+                Uri = _friendlyUrl,
                 Text = PollQuestionData.Question,
                 Title = "Original Text"
             };
@@ -299,13 +299,13 @@ namespace poll.Views
                 BackgroundColor = _color,
             };
             ResultsLayout.Children.Add(_effBar);
-            Label _SDbarPerce = new Label
+            Label _percentageLabel = new Label
             {
                 Text = "Votes: " + ((int)perce).ToString() + "%",
                 TextColor = Color.Black,
                 FontSize = Sizes.size12
             };
-            ResultsLayout.Children.Add(_SDbarPerce);
+            ResultsLayout.Children.Add(_percentageLabel);
             ResultsLayout.Children.Add(new BoxView { HeightRequest = 1, BackgroundColor = Color.FromHex("#356859"), Margin = new Thickness(5, 5, 5, 5) });
         }
 

@@ -194,22 +194,22 @@ namespace poll.Views
         public async Task DisplayPollItem(string _documentID)
         {
             await Task.Delay(250);
-            ModelPollQuestion _polQuestionDocu = await DependencyService.Get<IFireStore>().GetPoll(_documentID);
-            if (_polQuestionDocu != null)
+            ModelPollQuestion _pollQuestion = await DependencyService.Get<IFireStore>().GetPoll(_documentID);
+            if (_pollQuestion != null)
             {
                 // Decorates the poll the same way GetData does, so the voting page gets the same
                 // image and name format from either path.
-                if (_polQuestionDocu.IsCustomImage == true)
+                if (_pollQuestion.IsCustomImage == true)
                 {
-                    _polQuestionDocu.Image = App.FirebaseImageUrl + _polQuestionDocu.QuestionID + ".jpg?alt=media";
+                    _pollQuestion.Image = App.FirebaseImageUrl + _pollQuestion.QuestionID + ".jpg?alt=media";
                 }
                 else
                 {
-                    _polQuestionDocu.Image = "PollDefaultImage.png";
+                    _pollQuestion.Image = "PollDefaultImage.png";
                 }
-                _polQuestionDocu.Name = "Posted By : " + _polQuestionDocu.Name;
-                _polQuestionDocu.Visibility = string.Empty;
-                await Shell.Current.Navigation.PushAsync(new PunchThePollPage(_polQuestionDocu));
+                _pollQuestion.Name = "Posted By : " + _pollQuestion.Name;
+                _pollQuestion.Visibility = string.Empty;
+                await Shell.Current.Navigation.PushAsync(new PunchThePollPage(_pollQuestion));
             }
             else
             {
@@ -396,21 +396,21 @@ namespace poll.Views
             int _adIndex = 0;
             ObservableRangeCollection<ModelPollQuestion> _itemsFinal = new ObservableRangeCollection<ModelPollQuestion>();
             var _polls = await DependencyService.Get<IFireStore>().GetPublicPolls(null);
-            foreach (ModelPollQuestion _pollses in _polls)
+            foreach (ModelPollQuestion _poll in _polls)
             {
-                if (_pollses.IsCustomImage == true)
+                if (_poll.IsCustomImage == true)
                 {
-                    _pollses.Image = App.FirebaseImageUrl + _pollses.QuestionID + ".jpg?alt=media";
+                    _poll.Image = App.FirebaseImageUrl + _poll.QuestionID + ".jpg?alt=media";
                 }
                 else
                 {
-                    _pollses.Image = "PollDefaultImage.png";
+                    _poll.Image = "PollDefaultImage.png";
                 }
                 // The prefix is added on every fetch, so these objects must not go through here
                 // twice.
-                _pollses.Name = "Posted By : " + _pollses.Name;
-                _pollses.Visibility = string.Empty;
-                _itemsFinal.Add(_pollses);
+                _poll.Name = "Posted By : " + _poll.Name;
+                _poll.Visibility = string.Empty;
+                _itemsFinal.Add(_poll);
                 // Only the second poll of each fetched page gets an Ad placeholder after it, so a
                 // page of 10 polls becomes 11 rows with the ad at index 2; a page with one poll
                 // gets none.
@@ -458,13 +458,13 @@ namespace poll.Views
                     App.gAdMobInterstitialAd.preloadInterstitialAd();
                     App.MainPageNativeAdLoader.Initialize(App.gMainNative);
                     App.MainPageNativeAdLoader.LoadNativeAd();
-                    int _rowIndex = 0;
+                    int _tickCount = 0;
                     // Checks once a second for a loaded native ad and gives up on the 60th tick,
                     // so at most 59 checks run.
                     Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                     {
-                        _rowIndex = _rowIndex + 1;
-                        if (_rowIndex >= 60)
+                        _tickCount = _tickCount + 1;
+                        if (_tickCount >= 60)
                         {
                             return false;
                         }

@@ -109,15 +109,15 @@ namespace poll.Views
 
 			PollQuestionData = _PollQuestionData;
 
-			ToolbarItem tt = new ToolbarItem();
-			tt.IconImageSource = new FontImageSource { FontFamily = "MaterialIcons", Glyph = "report" };
-			tt.Command = new AsyncCommand(ReportItem);
-			ToolbarItems.Add(tt);
+			ToolbarItem reportItem = new ToolbarItem();
+			reportItem.IconImageSource = new FontImageSource { FontFamily = "MaterialIcons", Glyph = "report" };
+			reportItem.Command = new AsyncCommand(ReportItem);
+			ToolbarItems.Add(reportItem);
 
-			ToolbarItem sh = new ToolbarItem();
-			sh.IconImageSource = new FontImageSource { FontFamily = "MaterialIcons", Glyph = "share" };
-			sh.Command = new AsyncCommand(ShareTheItem);
-			ToolbarItems.Add(sh);
+			ToolbarItem shareItem = new ToolbarItem();
+			shareItem.IconImageSource = new FontImageSource { FontFamily = "MaterialIcons", Glyph = "share" };
+			shareItem.Command = new AsyncCommand(ShareTheItem);
+			ToolbarItems.Add(shareItem);
 
 			BackCommand = new AsyncCommand(Back);
 			ReportCommand = new AsyncCommand(ReportItem);
@@ -330,7 +330,7 @@ namespace poll.Views
 			if (App.MainPageNativeAdLoader.GetNativeAds().Count > 0)
 			{
 				nativeadplaceholder.Children.Clear();
-				AdMobNativeAdViewSimple gAdmobAdView = new AdMobNativeAdViewSimple()
+				AdMobNativeAdViewSimple adView = new AdMobNativeAdViewSimple()
 				{
 					MediaWidth = 208,
 					MediaHeight = 120,
@@ -338,7 +338,7 @@ namespace poll.Views
 					AdObject = App.MainPageNativeAdLoader.GetNativeAds()[0]
 				};
 
-				nativeadplaceholder.Children.Add(gAdmobAdView);
+				nativeadplaceholder.Children.Add(adView);
 			}
 			else
 			{
