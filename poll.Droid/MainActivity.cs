@@ -405,15 +405,15 @@ namespace poll.Droid.Renderers
 
 			// Get the ad view.
 			adView.HeadlineView = adView.FindViewById<TextView>(Resource.Id.ad_headline);
-			((TextView)adView.HeadlineView).LayoutParameters.Height = (int)headlineHeight;
+			adView.HeadlineView.LayoutParameters.Height = (int)headlineHeight;
 			adView.BodyView = adView.FindViewById<TextView>(Resource.Id.ad_body);
-			((TextView)adView.BodyView).LayoutParameters.Height = (int)bodyHeight;
+			adView.BodyView.LayoutParameters.Height = (int)bodyHeight;
 			adView.MediaView = adView.FindViewById<MediaView>(Resource.Id.ad_media);
 			adView.MediaView.LayoutParameters.Width = (int)mediaWidth;
 			adView.MediaView.LayoutParameters.Height = (int)mediaHeight;
 
 			adView.CallToActionView = adView.FindViewById<TextView>(Resource.Id.ad_call_to_action);
-			((Android.Widget.Button)adView.CallToActionView).LayoutParameters.Height = (int)buttonHeight;
+			adView.CallToActionView.LayoutParameters.Height = (int)buttonHeight;
 
 			// The headline is guaranteed to be in every UnifiedNativeAd.
 			((TextView)adView.HeadlineView).Text = nativeAd.Headline;
@@ -467,8 +467,7 @@ namespace poll.Droid.Services {
 			if (adUnitID == null) return;
 			// ad unit が既に loading 中であれば loading を抑止する
 			if (adLoaderBuilder != null) {
-				AdLoader rawAdLoader = loadingAdLoader;
-				if (rawAdLoader != null && rawAdLoader.IsLoading) {
+				if (loadingAdLoader != null && loadingAdLoader.IsLoading) {
 					return;
 				}
 			}
@@ -483,14 +482,12 @@ namespace poll.Droid.Services {
 			adLoaderBuilder = new AdLoader.Builder(Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity, adUnitID).WithAdListener(customAdListener);
 
 			UnifiedNativeAdLoadedListener unifiedNativeAdLoadedListener = new UnifiedNativeAdLoadedListener();
-			((Action)(() => {
-				unifiedNativeAdLoadedListener.OnNativeAdLoaded += (sender, ad) => {
+			unifiedNativeAdLoadedListener.OnNativeAdLoaded += (sender, ad) => {
 				// The collection is cleared before the add, so it holds at most one ad and
 				// observers always see the newest one.
 				unifiedNativeAds.Clear();
 				unifiedNativeAds.Add(ad);
-				};
-			}))();
+			};
 
 			adLoaderBuilder.ForUnifiedNativeAd(unifiedNativeAdLoadedListener);
 

@@ -97,20 +97,20 @@ namespace poll.Droid.Services
                 }
                 
                 TaskCompletionSource<QuerySnapshot> tcs = new TaskCompletionSource<QuerySnapshot>();
-                 PublicPolls.Get().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                 PublicPolls.Get().AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                 {
                     if (task.IsSuccessful)
                     {
                         var result = task.Result.JavaCast<QuerySnapshot>();
 
-                        tcs.SetResult(result == null ? null : result);
+                        tcs.SetResult(result);
 
                     }
                     else
                     {
                         tcs.SetResult(null);
                     }
-                })));
+                }));
 
                 await tcs.Task;
 
@@ -156,20 +156,20 @@ namespace poll.Droid.Services
                 .Limit(1);
 
             TaskCompletionSource<QuerySnapshot> tcs = new TaskCompletionSource<QuerySnapshot>();
-            PollQuery.Get().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+            PollQuery.Get().AddOnCompleteListener(new OnCompleteHandlerListener(task =>
             {
                 if (task.IsSuccessful)
                 {
                     var result = task.Result.JavaCast<QuerySnapshot>();
 
-                    tcs.SetResult(result == null ? null : result);
+                    tcs.SetResult(result);
 
                 }
                 else
                 {
                     tcs.SetResult(null);
                 }
-            })));
+            }));
 
             await tcs.Task;
 
@@ -255,7 +255,7 @@ namespace poll.Droid.Services
             DocumentReference newDocument = MainActivity.database.Collection("Polls").Document();
 
             newDocument.Set(HS)
-                 .AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                 .AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                  {
                      if (task.IsSuccessful)
                      {
@@ -265,20 +265,20 @@ namespace poll.Droid.Services
                      {
                          tcs.SetResult(false);
                      }
-                 })));
+                 }));
 
             // The image upload starts only after the write has finished, whether or not the write
             // succeeded.
             await tcs.Task;
 
-            if (Item .ImageBytes != null)
+            if (Item.ImageBytes != null)
             {
                 // Pictures are found by the poll's id alone. IsCustomImage tells readers whether
                 // to look for one.
                 StorageReference imageRef = MainActivity.storage.GetReference("PollImages/" + newDocument.Id + ".jpg");
                 // The upload is not awaited, so the return value reflects only the document write.
                 imageRef.PutBytes(ResizeImageAndroid(Item.ImageBytes, (int)(500 * App.gScale), (int)(500 * App.gScale)))
-                     .AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                     .AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                      {
                          if (task.IsSuccessful)
                          {
@@ -286,7 +286,7 @@ namespace poll.Droid.Services
                          else
                          {
                          }
-                     })));
+                     }));
             }
 
             return tcs.Task.Result;
@@ -307,20 +307,20 @@ namespace poll.Droid.Services
                 pollAnswersRef = MainActivity.database.Collection("Polls").Document(QuestionId).Collection("Answers");
 
                 TaskCompletionSource<QuerySnapshot> tcs = new TaskCompletionSource<QuerySnapshot>();
-                pollAnswersRef.Get().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                pollAnswersRef.Get().AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                 {
                     if (task.IsSuccessful)
                     {
                         var result = task.Result.JavaCast<QuerySnapshot>();
 
-                        tcs.SetResult(result == null ? null : result);
+                        tcs.SetResult(result);
 
                     }
                     else
                     {
                         tcs.SetResult(null);
                     }
-                })));
+                }));
 
                 await tcs.Task;
 
@@ -363,7 +363,7 @@ namespace poll.Droid.Services
             // the same user.
             DocumentReference newDocument = MainActivity.database.Collection("Polls").Document(QuestionId).Collection("Answers").Document();
             newDocument.Set(hashMap)
-                 .AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                 .AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                  {
                      if (task.IsSuccessful)
                      {
@@ -373,7 +373,7 @@ namespace poll.Droid.Services
                      {
                          tcs.SetResult(false);
                      }
-                 })));
+                 }));
 
             await tcs.Task;
             return tcs.Task.Result;
@@ -385,7 +385,7 @@ namespace poll.Droid.Services
             // This is a soft delete: the document, its Answers and its picture stay in place, and
             // only the IsDeleted filter hides the poll. Update fails, and this returns false, if
             // the document does not exist.
-            MainActivity.database.Collection("Polls").Document(documentID).Update("IsDeleted", true).AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+            MainActivity.database.Collection("Polls").Document(documentID).Update("IsDeleted", true).AddOnCompleteListener(new OnCompleteHandlerListener(task =>
             {
                 if (task.IsSuccessful)
                 {
@@ -395,7 +395,7 @@ namespace poll.Droid.Services
                 {
                     tcs.SetResult(false);
                 }
-            })));
+            }));
 
             await tcs.Task;
             return tcs.Task.Result;
@@ -421,7 +421,7 @@ namespace poll.Droid.Services
 
             var tcs = new TaskCompletionSource<string>();
             FirebaseDynamicLinks.Instance.CreateDynamicLink().SetLongLink(longLink)
-                            .BuildShortDynamicLink().AddOnCompleteListener(new OnCompleteHandlerListener(new OnCompleteHandler(task =>
+                            .BuildShortDynamicLink().AddOnCompleteListener(new OnCompleteHandlerListener(task =>
                             {
                                 if (task.IsSuccessful)
                                 {
@@ -436,7 +436,7 @@ namespace poll.Droid.Services
                                     // link.
                                     tcs.SetResult(null);
                                 }
-                            })));
+                            }));
 
             await tcs.Task;
 

@@ -128,10 +128,9 @@ namespace poll.Views
 
                 var _resp = await App.serverConnection.GoogleTranslateAPI("https://translation.googleapis.com/language/translate/v2?key=YOUR_GOOGLE_TRANSLATE_API_KEY", _data);
 
-                IList<Newtonsoft.Json.Linq.JToken> results = new List<Newtonsoft.Json.Linq.JToken>();
                 // Translations are read by position. Index 0 is the question and indexes 1 to 5
                 // are Answer1 to Answer5, in the order of the Text array built above.
-                results = Newtonsoft.Json.Linq.JObject.Parse(_resp)["data"]["translations"].Children().ToList();
+                IList<Newtonsoft.Json.Linq.JToken> results = Newtonsoft.Json.Linq.JObject.Parse(_resp)["data"]["translations"].Children().ToList();
                 // A non-empty list with fewer than six entries makes one of the indexed reads
                 // below throw. That lands in the catch after some bars may already have been
                 // cleared or drawn.
@@ -271,7 +270,7 @@ namespace poll.Views
         {
             if (_count > 0 && _totalCount > 0)
             {
-                return ((double)_count / (double)_totalCount) * 100;
+                return ((double)_count / _totalCount) * 100;
             }
             else
             {

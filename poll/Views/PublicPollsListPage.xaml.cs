@@ -475,11 +475,10 @@ namespace poll.Views
                             if (pollslistview.IsBusy == false)
                             {
                                 pollslistview.ListViewCachingStrategy = Syncfusion.ListView.XForms.ListViewCachingStrategy.RecycleTemplate;
-                                var _templist = new ObservableRangeCollection<ModelPollQuestion>();
                                 // Replacing the bound collection with a copy of the same items
                                 // makes the list rebind, so ItemAppearing runs again for Ad rows
                                 // now that an ad is available.
-                                _templist = new ObservableRangeCollection<ModelPollQuestion>(PollQuestionsList);
+                                var _templist = new ObservableRangeCollection<ModelPollQuestion>(PollQuestionsList);
                                 PollQuestionsList.Clear();
                                 PollQuestionsList = new ObservableRangeCollection<ModelPollQuestion>(_templist);
                                 _templist.Clear();

@@ -162,8 +162,7 @@ namespace poll.Views
 				var json = JsonConvert.SerializeObject(obj);
 				var _msg = await App.serverConnection.GoogleTranslateAPI("https://translation.googleapis.com/language/translate/v2?key=YOUR_GOOGLE_API_KEY", json);
 
-				IList<JToken> results = new List<JToken>();
-				results = JObject.Parse(_msg)["data"]["translations"].Children().ToList();
+				IList<JToken> results = JObject.Parse(_msg)["data"]["translations"].Children().ToList();
 
 				if (results.Count > 0)
 				{
